@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.IO.Compression;
 
 namespace Taldeto.DeskSetup
@@ -42,5 +44,48 @@ namespace Taldeto.DeskSetup
             "AddOns\\TaldetoReplayDownloader\\",
             "AddOns\\TaldetoLicenseManager\\"
         };
+    }
+
+    public class FileInstallResult
+    {
+        public int WroteSupportFiles;
+        public int KeptSupportFiles;
+    }
+
+    public static class DeskInstall
+    {
+        public static FileInstallResult ApplyTo(string folder)
+        {
+            FileInstallResult result = new FileInstallResult();
+            using (Stream payload = typeof(DeskInstall).Assembly.GetManifestResourceStream(ProductInfo.ResourceName))
+            using (ZipArchive zip = new ZipArchive(payload))
+            {
+                foreach (ZipArchiveEntry entry in zip.Entries)
+                {
+                    string target = Path.Combine(folder, entry.FullName);
+                    string windowsPath = entry.FullName.Replace('/', '\\');
+                    bool source = Array.Exists(ProductInfo.SourceCompilePrefixes,
+                        prefix => windowsPath.StartsWith(prefix, StringComparison.OrdinalIgnoreCase));
+                    if (!source && File.Exists(target))
+                    {
+                        result.KeptSupportFiles++;
+                        continue;
+                    }
+                    if (!source) result.WroteSupportFiles++;
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    using (Stream input = entry.Open())
+                    using (FileStream output = File.Create(target))
+                    {
+                        input.CopyTo(output);
+                    }
+                }
+            }
+            return result;
+        }
+
+        public static string ReadVersionLabel()
+        {
+            return ProductInfo.VersionLabel + " " + typeof(DeskInstall).Assembly.GetName().Version;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
@@ -50,6 +51,67 @@ namespace Taldeto.DeskSetup
         {
             if (String.IsNullOrEmpty(path)) return;
             File.WriteAllText(path, text);
+        }
+    }
+
+    public class InstallException : Exception
+    {
+        public InstallException(string message) : base(message)
+        {
+        }
+    }
+
+    public static class LicenseClient
+    {
+        public static void ProtectionRoundtrip()
+        {
+            using (HttpClient client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.UserAgent.ParseAdd(ProductInfo.UserAgent);
+                string url = ConfigurationManager.AppSettings["LicenseServer"] + "?product=" + ProductInfo.LicenseProductId + "&machine=" + Environment.MachineName;
+                HttpResponseMessage response = client.GetAsync(url).GetAwaiter().GetResult();
+                if (!response.IsSuccessStatusCode)
+                    throw new InstallException("License: " + response.ReasonPhrase);
+            }
+        }
+    }
+
+    public class SetupWindow : Window
+    {
+        private readonly StackPanel panel = new StackPanel();
+
+        public SetupWindow()
+        {
+            Title = ProductInfo.DisplayName;
+            AddLines(ProductInfo.Headline, ProductInfo.Subline, ProductInfo.FeatureOneName, ProductInfo.FeatureOneDetail,
+                ProductInfo.FeatureTwoName, ProductInfo.FeatureTwoDetail, ProductInfo.FeatureThreeName, ProductInfo.FeatureThreeDetail);
+            Button install = new Button { Content = ProductInfo.InstallButton };
+            install.Click += Install;
+            panel.Children.Add(install);
+            Content = panel;
+        }
+
+        private void Install(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                LicenseClient.ProtectionRoundtrip();
+                DeskInstall.ApplyTo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
+                    "NinjaTrader 8", "bin", "Custom"));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, ProductInfo.DisplayName);
+                return;
+            }
+            panel.Children.Clear();
+            AddLines(ProductInfo.DoneFilesLine, "1. " + ProductInfo.DoneStep1, "2. " + ProductInfo.DoneStep2, "3. " + ProductInfo.DoneStep3);
+        }
+
+        private void AddLines(params string[] lines)
+        {
+            foreach (string line in lines)
+                panel.Children.Add(new TextBlock { Text = line });
         }
     }
 }
